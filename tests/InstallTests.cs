@@ -52,11 +52,11 @@ namespace Velralor.SetupActions.Tests
         }
 
         [Fact]
-        public void VelralorInstallerGivesEveryoneFullRights()
+        public void VelralorInstallerGivesEveryoneFullRightsOnLogsAndReadRightsOnDownload()
         {
             var dir = MakeTargetDir("Velralor.log");
             Install(new VelralorInstaller(), "targetDir=" + dir);
-            Assert.Equal("777 777 777", Modes(dir, "Velralor.log"));
+            Assert.Equal("777 777 755", Modes(dir, "Velralor.log"));
         }
 
         [Fact]
@@ -64,7 +64,7 @@ namespace Velralor.SetupActions.Tests
         {
             var dir = MakeTargetDir("Velralor.TR.log");
             Install(new VelralorTRInstaller(), "targetDir=\"" + dir + "\"");
-            Assert.Equal("777 777 777", Modes(dir, "Velralor.TR.log"));
+            Assert.Equal("777 777 755", Modes(dir, "Velralor.TR.log"));
         }
 
         [Fact]

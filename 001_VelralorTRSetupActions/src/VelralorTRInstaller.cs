@@ -53,7 +53,7 @@ namespace Velralor.TR.SetupActions
                 } while (!aclProcess.WaitForExit(1000));
 
                 // update download folder
-                aclProcess.StartInfo.Arguments = string.Format("\"{0}Download\" /E /G everyone:F",
+                aclProcess.StartInfo.Arguments = string.Format("\"{0}Download\" /E /G everyone:R",
                         targetDir);
                 aclProcess.Start();
                 do

@@ -42,7 +42,7 @@ namespace Velralor.SetupActions
 
                 do if (!cmd.HasExited) cmd.Refresh(); while (!cmd.WaitForExit(1000));
 
-                cmd.StartInfo.Arguments = string.Format("\"{0}Download\" /E /G everyone:F", targetDir);
+                cmd.StartInfo.Arguments = string.Format("\"{0}Download\" /E /G everyone:R", targetDir);
                 cmd.Start();
 
                 do if (!cmd.HasExited) cmd.Refresh(); while (!cmd.WaitForExit(1000));
